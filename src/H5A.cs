@@ -46,7 +46,7 @@ namespace Melviren.HDF5.Interop
         private static extern int H5Adelete(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name);
 
         [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
-        private static extern int H5A_get_type(int attr);
+        private static extern int H5Aget_type(int attr);
 
         /// <summary>
         /// Creates an attribute on an HDF5 object.
@@ -452,10 +452,10 @@ namespace Melviren.HDF5.Interop
         public static H5DataTypeId GetDataType(H5AttributeId attributeId)
         {
             // The returned type id is a new handle that the caller should close.
-            int type_id = H5A_get_type(attributeId.Id);
+            int type_id = H5Aget_type(attributeId.Id);
             if (type_id < 0)
             {
-                throw new HDF5Exception("H5A_get_type failed in HDF5.");
+                throw new HDF5Exception("H5Aget_type failed in HDF5.");
             }
 
             return new H5DataTypeId(type_id);

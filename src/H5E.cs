@@ -47,7 +47,7 @@ namespace Melviren.HDF5.Interop
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate int WalkDelegate(
                 UInt32 n,
-                ref MessageDetails err_desc,
+                [In] ref MessageDetails err_desc,
                 IntPtr client_data);
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="filename">File name to check format.</param>
         /// <returns>Returns &gt; 0 if the <paramref name="filename"/> is an HDF5 file, 0 if <paramref name="filename"/> is not an HDF5 file, error otherwise.</returns>
         [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
-        private static extern Boolean H5Fis_hdf5([MarshalAs(UnmanagedType.LPStr)] string filename);
+        private static extern int H5Fis_hdf5([MarshalAs(UnmanagedType.LPStr)] string filename);
 
         /// <summary>
         /// Returns the number of open object identifiers for an HDF5 file.
@@ -253,8 +253,9 @@ namespace Melviren.HDF5.Interop
         /// <returns>Returns true if the file is in HDF5 format, false otherwise.</returns>
         public static bool IsHdf5(string filename)
         {
-            // The native result is marshalled directly as a boolean.
-            return H5Fis_hdf5(filename);
+            // The native result is > 0 for HDF5, 0 for not HDF5 and negative on error, so only a
+            // positive answer is true.
+            return H5Fis_hdf5(filename) > 0;
         }
 
         /// <summary>
@@ -276,8 +277,8 @@ namespace Melviren.HDF5.Interop
         public static bool AllIdentifiersClosed(H5FileId fileId)
         {
             // LOCAL is left out of the mask. Counting includes the file id itself, so the result
-            // is zero only once fileId has been closed too.
-            return GetObjectCount(fileId, AllObjectTypes) == 0;
+            // is one when no other id is open on the file.
+            return GetObjectCount(fileId, AllObjectTypes) == 1;
         }
     }
 }

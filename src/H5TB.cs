@@ -771,10 +771,10 @@ namespace Melviren.HDF5.Interop
                 Int32 returnValue;
                 using (MarshalBLT marshaller = new MarshalBLT())
                 {
-                    // retrieve:true has the marshaller copy the native strings back into buffer.
-                    // That is presumably done when it is disposed, so the results are only present
-                    // after the using block ends.
-                    IntPtr dataPointer = marshaller.Alloc(buffer, retrieve:true);
+                    // allocForRead:true has the marshaller copy the native strings back into
+                    // buffer when it is disposed, so the results are only present after the using
+                    // block ends.
+                    IntPtr dataPointer = marshaller.Alloc(buffer, allocForRead:true);
                     returnValue = H5TBread_table(groupId.Id, tableName, recordSize, fieldOffset, fieldSizes, dataPointer);
                     if (returnValue < 0)
                     {

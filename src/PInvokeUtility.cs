@@ -19,16 +19,16 @@ namespace Melviren.HDF5.Interop
 
         private static class LinuxPInvokeMethods
         {
-            [DllImport("libdl.so")]
+            [DllImport("libdl.so.2")]
             internal static extern IntPtr dlopen(string fileName, int flags);
 
-            [DllImport("libdl.so")]
+            [DllImport("libdl.so.2")]
             internal static extern IntPtr dlsym(IntPtr handle, string symbol);
 
-            [DllImport("libdl.so")]
+            [DllImport("libdl.so.2")]
             internal static extern int dlclose(IntPtr handle);
 
-            [DllImport("libdl.so")]
+            [DllImport("libdl.so.2")]
             internal static extern IntPtr dlerror();
         }
 
