@@ -40,7 +40,7 @@ namespace Melviren.HDF5.Interop
         private static extern int H5Aiterate2(int loc_id, H5.Index index, H5.IterOrder order, ref Int64 n, [MarshalAs(UnmanagedType.FunctionPtr)] H5.IterationOperator op, IntPtr data);
 
         [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool H5Aexists(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name);
+        private static extern int H5Aexists(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name);
 
         [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Adelete(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name);
@@ -421,7 +421,7 @@ namespace Melviren.HDF5.Interop
         /// <returns>Returns <c>true</c> if the attribute exists, otherwise returns <c>false</c></returns>
         public static bool Exists(H5PrimaryDataObject objectId, string name)
         {
-            return H5Aexists(objectId.Id, name);
+            return H5Aexists(objectId.Id, name) > 0;
         }
 
         /// <summary>

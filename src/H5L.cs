@@ -36,7 +36,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="lapl_id">Link access property list identifier</param>
         /// <returns>>0 if the link exists, 0 (zero, not FALSE) if it does not exist, and <0 if errors occur.</returns>
         [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool H5Lexists(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name, int lapl_id);
+        private static extern int H5Lexists(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name, int lapl_id);
 
         /// <summary>
         /// Renames a link within an HDF5 file.
@@ -171,7 +171,7 @@ namespace Melviren.HDF5.Interop
         {
             // The 0 stands for the default link access property list. Only the link name is looked
             // up; the object it points to is not opened.
-            return H5L.H5Lexists(groupId.Id, name, 0);
+            return H5L.H5Lexists(groupId.Id, name, 0) > 0;
         }
 
 
@@ -186,7 +186,7 @@ namespace Melviren.HDF5.Interop
         {
             // The link is checked first because H5O.Open would throw for a name that does not
             // exist.
-            if (!H5L.H5Lexists(parentGroupId.Id, groupName, 0))
+            if (H5L.H5Lexists(parentGroupId.Id, groupName, 0) <= 0)
             {
                 return false;
             }
@@ -212,7 +212,7 @@ namespace Melviren.HDF5.Interop
         {
             // The link is checked first so a missing name returns false instead of making H5O.Open
             // throw.
-            if (!H5L.H5Lexists(parentGroupId.Id, datasetName, 0))
+            if (H5L.H5Lexists(parentGroupId.Id, datasetName, 0) <= 0)
             {
                 return false;
             }

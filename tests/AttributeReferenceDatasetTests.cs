@@ -62,6 +62,7 @@ namespace Melviren.HDF5.Interop.Tests
 
             H5D.Close(dataset);
             H5G.Close(group);
+            Assert.False(H5A.Exists(group, "a"));
             H5F.Close(file);
         }
 

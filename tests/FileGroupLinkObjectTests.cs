@@ -113,6 +113,10 @@ namespace Melviren.HDF5.Interop.Tests
             Assert.True(H5L.DatasetExists(root, "table"));
             Assert.False(H5L.DatasetExists(root, "alpha"));
             Assert.False(H5L.DatasetExists(root, "missing"));
+            // A path through a missing group is an error in HDF5, and no link.
+            Assert.False(H5L.Exists(root, "missing/child"));
+            Assert.False(H5L.GroupExists(root, "missing/child"));
+            Assert.False(H5L.DatasetExists(root, "missing/child"));
 
             H5GroupId alpha = H5G.Open(root, "alpha");
             H5L.Move(root, "table", alpha, "moved");
