@@ -71,9 +71,7 @@ namespace Melviren.HDF5.Interop.Tests
         {
             H5FileId file = H5F.Create(TestFiles.NewPath(), H5F.OpenMode.ACC_TRUNC);
             H5GroupId group = H5G.Create(file, "group");
-            H5TB.GetFieldInfo(TestFiles.Columns, out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types,
-                              out ulong recordSize);
-            H5CompoundDataType recordType = H5T.Compound.Create(TestFiles.FieldNames, offsets, types, recordSize);
+            H5CompoundDataType recordType = TestFiles.RecordType();
 
             H5AttributeId attribute = H5A.Create(group, "records", recordType, H5S.CompoundDataSpace(3));
             H5A.Write(attribute, recordType, Records);
@@ -151,9 +149,7 @@ namespace Melviren.HDF5.Interop.Tests
             H5FileId file = H5F.Create(TestFiles.NewPath(), H5F.OpenMode.ACC_TRUNC);
             H5GroupId group = H5G.Create(file, "group");
             TestFiles.MakeTable(group, "table", Records);
-            H5TB.GetFieldInfo(TestFiles.Columns, out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types,
-                              out ulong recordSize);
-            H5CompoundDataType recordType = H5T.Compound.Create(TestFiles.FieldNames, offsets, types, recordSize);
+            H5CompoundDataType recordType = TestFiles.RecordType();
 
             var access = new H5PropertyListId(H5P.GetHDF5TypeId(H5P.DATASET.ACCESS_DEFAULT));
             foreach (H5PropertyListId list in new[] { null, access })

@@ -118,22 +118,20 @@ namespace Melviren.HDF5.Interop.Tests
         [Fact]
         public void MarshallingRulesForStringsAndElementTypes()
         {
-            using (var marshaller = new MarshalBLT())
-            {
-                IntPtr nullSlot = marshaller.Alloc((string)null);
-                Assert.Equal(IntPtr.Zero, Marshal.ReadIntPtr(nullSlot));
-                Assert.Equal(string.Empty, MarshalUtility.PtrToStringUTF8(nullSlot));
-                Assert.Equal("Grüße 日本", MarshalUtility.PtrToStringUTF8(marshaller.Alloc("Grüße 日本")));
+            var marshaller = new MarshalBLT();
+            IntPtr nullSlot = marshaller.Alloc((string)null);
+            Assert.Equal(IntPtr.Zero, Marshal.ReadIntPtr(nullSlot));
+            Assert.Equal(string.Empty, MarshalUtility.PtrToStringUTF8(nullSlot));
+            Assert.Equal("Grüße 日本", MarshalUtility.PtrToStringUTF8(marshaller.Alloc("Grüße 日本")));
 
-                var strings = new[] { "a", null };
-                IntPtr pointers = marshaller.Alloc(strings, true);
-                Marshal.WriteIntPtr(pointers, IntPtr.Size, marshaller.Alloc("zwei"));
-                Assert.Throws<NotSupportedException>(() => marshaller.Alloc(new long[1]));
-                Assert.Throws<NotSupportedException>(() => marshaller.Alloc(new float[1, 1]));
-                Assert.Throws<NotImplementedException>(() => marshaller.Alloc(new object[1, 1], new[] { typeof(long) }));
-                marshaller.Dispose();
-                Assert.Equal(new[] { "a", "zwei" }, strings);
-            }
+            var strings = new[] { "a", null };
+            IntPtr pointers = marshaller.Alloc(strings, true);
+            Marshal.WriteIntPtr(pointers, IntPtr.Size, marshaller.Alloc("zwei"));
+            Assert.Throws<NotSupportedException>(() => marshaller.Alloc(new long[1]));
+            Assert.Throws<NotSupportedException>(() => marshaller.Alloc(new float[1, 1]));
+            Assert.Throws<NotImplementedException>(() => marshaller.Alloc(new object[1, 1], new[] { typeof(long) }));
+            marshaller.Dispose();
+            Assert.Equal(new[] { "a", "zwei" }, strings);
 
             Assert.Equal(new byte[] { 0x61, 0xC3, 0xA4, 0 }, BitConverterExt.GetBytes("aä"));
             Assert.Equal(8, BitConverterExt.GetBytes(new IntPtr(1)).Length);

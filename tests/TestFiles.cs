@@ -44,6 +44,12 @@ namespace Melviren.HDF5.Interop.Tests
             return records;
         }
 
+        internal static H5CompoundDataType RecordType()
+        {
+            GetLayout(out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types, out ulong recordSize);
+            return H5T.Compound.Create(FieldNames, offsets, types, recordSize);
+        }
+
         internal static void GetLayout(out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types, out ulong recordSize)
         {
             H5TB.GetFieldInfo(Columns, out sizes, out offsets, out types, out recordSize);
