@@ -27,7 +27,7 @@ namespace Melviren.HDF5.Interop.Tests
         {
             H5FileId file = H5F.Create(TestFiles.NewPath(), H5F.OpenMode.ACC_TRUNC);
             H5GroupId group = H5G.Create(file, "tables");
-            TestFiles.GetLayout(out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types, out ulong recordSize);
+            H5TB.GetFieldInfo(TestFiles.Columns, out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types, out ulong recordSize);
             object[,] records = { { 1, 1.5, "one" }, { 2, 2.5, "two" }, { 4, 4.5, "four" } };
 
             using (var marshaller = new MarshalBLT())

@@ -24,7 +24,7 @@ namespace Melviren.HDF5.Interop.Tests
 
         internal static void MakeTable(H5GroupId group, string name, object[,] records)
         {
-            GetLayout(out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types, out ulong recordSize);
+            H5TB.GetFieldInfo(Columns, out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types, out ulong recordSize);
             using (var marshaller = new MarshalBLT())
             {
                 IntPtr data = marshaller.Alloc(records, Columns);
@@ -46,13 +46,8 @@ namespace Melviren.HDF5.Interop.Tests
 
         internal static H5CompoundDataType RecordType()
         {
-            GetLayout(out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types, out ulong recordSize);
+            H5TB.GetFieldInfo(Columns, out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types, out ulong recordSize);
             return H5T.Compound.Create(FieldNames, offsets, types, recordSize);
-        }
-
-        internal static void GetLayout(out ulong[] sizes, out ulong[] offsets, out H5DataTypeId[] types, out ulong recordSize)
-        {
-            H5TB.GetFieldInfo(Columns, out sizes, out offsets, out types, out recordSize);
         }
     }
 }
