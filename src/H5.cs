@@ -171,9 +171,10 @@ namespace Melviren.HDF5.Interop
                     );
             }
 
-            if (majnum != 1 &&
-                minnum != 8 &&
-                relnum != 2)
+            // 1.8.2 is the oldest release accepted; a later one, such as 1.8.14 or 1.10.8, passes.
+            if (majnum < 1 ||
+                (majnum == 1 && (minnum < 8 ||
+                (minnum == 8 && relnum < 2))))
             {
                 throw new HDF5Exception(
                     string.Format(

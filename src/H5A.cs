@@ -260,14 +260,17 @@ namespace Melviren.HDF5.Interop
             public static void Write(H5AttributeId attributeId, H5DataTypeId typeId, string[] buffer)
             {
                 // The element count of the attribute's space, for example 3 for a one-dimensional
-                // space of length 3. The space id from GetSpace is not closed here.
-                ulong npoints = H5S.GetSimpleExtentNPoints(H5A.GetSpace(attributeId));
+                // space of length 3.
+                H5DataSpaceId spaceId = H5A.GetSpace(attributeId);
+                ulong npoints = H5S.GetSimpleExtentNPoints(spaceId);
+                H5S.Close(spaceId);
                 // Writing more strings than the space holds is rejected. A shorter buffer is
-                // passed through.
+                // padded with empty strings, because the native write reads npoints of them.
                 if (npoints < (ulong)buffer.Count())
                 {
                     throw new ArgumentOutOfRangeException();
                 }
+                Array.Resize(ref buffer, (int)npoints);
 
                 int ret;
                 // The status is captured inside the block and checked after disposal, so the
@@ -306,7 +309,9 @@ namespace Melviren.HDF5.Interop
             /// <remarks>The length of buffer must be equal to or greater then the dimensions of the attribute dataspace.</remarks>
             public static void Read(H5AttributeId attributeId, H5DataTypeId typeId, ref string[] buffer)
             {
-                ulong npoints = H5S.GetSimpleExtentNPoints(H5A.GetSpace(attributeId));
+                H5DataSpaceId spaceId = H5A.GetSpace(attributeId);
+                ulong npoints = H5S.GetSimpleExtentNPoints(spaceId);
+                H5S.Close(spaceId);
                 // For reads the rule is reversed: the buffer must have at least as many slots as
                 // the space has points, or the native read would overrun it.
                 if (npoints > (ulong)buffer.Count())
@@ -360,8 +365,9 @@ namespace Melviren.HDF5.Interop
                 // get attribue value
                 if (H5A.H5Aread(attributeId.Id, H5T.STD_REF_OBJ.Id, attributeHandle.AddrOfPinnedObject()) < 0)
                 {
-                    // On failure the pinned handle is not handed on. On success, ownership of the
+                    // On failure the pinned handle is freed. On success, ownership of the
                     // pinned 8-byte slot passes to the returned reference.
+                    attributeHandle.Free();
                     throw new HDF5Exception("H5Aread failed in HDF5");
                 }
 

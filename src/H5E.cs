@@ -112,10 +112,10 @@ namespace Melviren.HDF5.Interop
         private static extern int H5Eget_current_stack();
 
         [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
-        private static extern UInt64 H5Eget_num(int estack_id);
+        private static extern Int64 H5Eget_num(int estack_id);
 
         [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
-        private static extern UInt64 H5Eget_msg(int mesg_id, UInt64 mesg_type, IntPtr mesg, UInt64 size);
+        private static extern Int64 H5Eget_msg(int mesg_id, UInt64 mesg_type, IntPtr mesg, UInt64 size);
 
         [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern UInt64 H5Eget_class_name(int mesg_id, IntPtr mesg, UInt64 size);
@@ -175,7 +175,11 @@ namespace Melviren.HDF5.Interop
                       {
                       // get the major error
                       // get the size of the buffer we need to allocate
-                      UInt64 retval = H5Eget_msg(errorDescription.maj_num, noStream, IntPtr.Zero, 0);
+                      Int64 retval = H5Eget_msg(errorDescription.maj_num, noStream, IntPtr.Zero, 0);
+                      if (retval < 0)
+                      {
+                          return (int)retval;
+                      }
 
                           // allocate a string representing the data
                           String stringBuffer = new String(' ', (int)retval) + '\0';
@@ -184,7 +188,7 @@ namespace Melviren.HDF5.Interop
                           IntPtr stringPtr = marshaller.Alloc(stringBuffer);
 
                           // get the major error
-                          retval = H5Eget_msg(errorDescription.maj_num, noStream, stringPtr, retval + 1UL);
+                          retval = H5Eget_msg(errorDescription.maj_num, noStream, stringPtr, (UInt64)retval + 1UL);
 
                           // check return value for failure
                           if (retval < 0)
@@ -198,6 +202,10 @@ namespace Melviren.HDF5.Interop
                       // get the minor error
                       // get the size of the buffer we need to allocate
                       retval = H5Eget_msg(errorDescription.min_num, noStream, IntPtr.Zero, 0);
+                      if (retval < 0)
+                      {
+                          return (int)retval;
+                      }
 
                           // allocate a string representing the data
                           stringBuffer = new String(' ', (int)retval) + '\0';
@@ -206,7 +214,7 @@ namespace Melviren.HDF5.Interop
                           stringPtr = marshaller.Alloc(stringBuffer);
 
                           // get the minor error
-                          retval = H5Eget_msg(errorDescription.min_num, noStream, stringPtr, retval + 1UL);
+                          retval = H5Eget_msg(errorDescription.min_num, noStream, stringPtr, (UInt64)retval + 1UL);
 
                           // check return value for failure
                           if (retval < 0)
@@ -262,7 +270,12 @@ namespace Melviren.HDF5.Interop
         public static ulong NumberOfMessages(H5ErrorMessageId stackId)
         {
             // A count of zero means the stack holds no messages.
-            return H5Eget_num(stackId.Id);
+            Int64 count = H5Eget_num(stackId.Id);
+            if (count < 0)
+            {
+                throw new HDF5Exception("H5Eget_num failed in HDF5.");
+            }
+            return (ulong)count;
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="types">Characteristics of object that will be counted.</param>
         /// <returns>The number of open objects.</returns>
         [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
-        private static extern UInt64 H5Fget_obj_count(int file_id, ObjectType types);
+        private static extern Int64 H5Fget_obj_count(int file_id, ObjectType types);
 
         /// <summary>
         /// Represents flags used to specifies the file access flags
@@ -266,7 +266,12 @@ namespace Melviren.HDF5.Interop
         /// <returns>The number of open objects.</returns>
         public static UInt64 GetObjectCount(H5FileId fileId, ObjectType objectTypes)
         {
-            return H5Fget_obj_count(fileId.Id, objectTypes);
+            Int64 count = H5Fget_obj_count(fileId.Id, objectTypes);
+            if (count < 0)
+            {
+                throw new HDF5Exception("H5Fget_obj_count failed in HDF5.");
+            }
+            return (UInt64)count;
         }
 
         /// <summary>

@@ -100,6 +100,10 @@ namespace Melviren.HDF5.Interop
                     // Calling with a null buffer and a size of zero only asks for the length of
                     // the name. That length excludes the terminating zero.
                     int size = H5I.H5Iget_name(id.Id, System.IntPtr.Zero, 0);
+                    if (size < 0)
+                    {
+                        throw new HDF5Exception("H5Iget_name failed in HDF5.");
+                    }
                     // The buffer holds size characters plus one for the terminating zero the
                     // native side writes. For example, a 5-byte name gets a 6-slot buffer.
                     string str = new string(' ', size) + "\0"; // the + \0 is to give c some room

@@ -175,11 +175,13 @@ namespace Melviren.HDF5.Interop
                 throw new HDF5Exception("An object reference may only use H5DataSpaceId.H5R_OBJECT");
             }
 
-            // The memory is pinned so native code can write the reference to a fixed address. The
-            // returned Reference takes ownership and frees the handle.
-            GCHandle refHandle = GCHandle.Alloc(0L, GCHandleType.Pinned);
-            if (H5Rcreate(refHandle.AddrOfPinnedObject(), objectLocation.Id, objectName, H5R.Type.H5R_OBJECT, spaceId.Id) < 0)
+            // The memory is pinned so native code can write the reference to a fixed address: 8 bytes
+            // for an object reference, 12 for a region reference. The returned Reference takes
+            // ownership and frees the handle.
+            GCHandle refHandle = GCHandle.Alloc(new byte[refType == Type.H5R_DATASET_REGION ? 12 : 8], GCHandleType.Pinned);
+            if (H5Rcreate(refHandle.AddrOfPinnedObject(), objectLocation.Id, objectName, refType, spaceId.Id) < 0)
             {
+                refHandle.Free();
                 throw new HDF5Exception("H5Rcreate failed in HDF5");
             }
             // The handle is owned by the Reference from here on. Disposing it invalidates the

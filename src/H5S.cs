@@ -27,7 +27,7 @@ namespace Melviren.HDF5.Interop
         private static extern int H5Sclose(int space_id);
 
         [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern ulong H5Sget_simple_extent_npoints(int space_id);
+        private static extern long H5Sget_simple_extent_npoints(int space_id);
         
         /// <summary>
         /// Both arrays may be null. The call then reports only the rank.
@@ -104,12 +104,12 @@ namespace Melviren.HDF5.Interop
         public static ulong GetSimpleExtentNPoints(H5DataSpaceId spaceId)
         {
             // An empty dataspace gives 0. For dims of 3 by 4, the result is 12.
-            ulong result = H5Sget_simple_extent_npoints(spaceId.Id);
+            long result = H5Sget_simple_extent_npoints(spaceId.Id);
             if (result < 0)
             {
                 throw new HDF5Exception("H5Sget_simple_extent_npoints failed in HDF5.");
             }
-            return result;
+            return (ulong)result;
         }
 
 
@@ -128,6 +128,10 @@ namespace Melviren.HDF5.Interop
             // The first call passes null arrays, so it only returns the rank, which is used to
             // size the arrays. A scalar space has rank 0 and gives empty arrays.
             int dimLen = H5Sget_simple_extent_dims(spaceId.Id, null, null);
+            if (dimLen < 0)
+            {
+                throw new HDF5Exception("H5Sget_simple_extent_dims failed in HDF5.");
+            }
             dimensions = new ulong[dimLen];
             maximumDimensions = new ulong[dimLen];
             // The second call fills both arrays. Its return value is the rank again.

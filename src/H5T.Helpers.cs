@@ -32,9 +32,12 @@ namespace Melviren.HDF5.Interop
 
                 // insert members
                 for (int ctr = 0; ctr < fieldNames.Length; ctr++) {
-                    // The insert result is not checked. The member types are copied into the
-                    // compound type, so the caller keeps ownership of the ids in fieldTypes.
-                    H5T.H5Tinsert (typeId, fieldNames [ctr], fieldOffsets [ctr], fieldTypes [ctr].Id);
+                    // The member types are copied into the compound type, so the caller keeps
+                    // ownership of the ids in fieldTypes.
+                    if (H5T.H5Tinsert (typeId, fieldNames [ctr], fieldOffsets [ctr], fieldTypes [ctr].Id) < 0) {
+                        H5T.H5Tclose (typeId);
+                        throw new HDF5Exception ("H5Tinsert failed in HDF5.");
+                    }
                 }
 
                 // Builds the managed element types in the same order as fieldTypes. Position i
@@ -54,8 +57,9 @@ namespace Melviren.HDF5.Interop
                     }
                     else {
                         // Only native double, native int and UTF-8 variable-length strings are
-                        // supported. Any other member type throws after the native compound type
-                        // has already been created.
+                        // supported. Any other member type closes the native compound type and
+                        // throws.
+                        H5T.H5Tclose (typeId);
                         throw new NotSupportedException ();
                     }
                 }

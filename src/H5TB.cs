@@ -119,8 +119,8 @@ namespace Melviren.HDF5.Interop
         }
 
         /// <summary>
-        /// Reads the layout of an existing table: names, sizes, member offsets, and a record size
-        /// equal to the sum of the member sizes.
+        /// Reads the layout of an existing table: names, sizes, member offsets, and the record size
+        /// of the stored type, padding included.
         /// </summary>
         public static void GetFieldInfo(H5GroupId groupId, String tableName, out String[] fieldNames, out UInt64[] fieldSizes, out UInt64[] fieldOffsets, out UInt64 recordSize)
         {
@@ -139,27 +139,19 @@ namespace Melviren.HDF5.Interop
                 throw new HDF5Exception("H5TBget_field_info failed in HDF5");
             }
 
-            // The native type size is thrown away and rebuilt as a sum of member sizes. It differs
-            // from the stored size when the stored type has padding.
-            recordSize = 0;
-
             H5DatasetId table = H5D.Open(groupId, tableName);
             H5DataTypeId typ = H5D.GetDataType(table);
+            // The native type size is replaced by the stored type's size, which matches the stored
+            // member offsets below even when the stored type has padding.
+            recordSize = H5T.GetSize(typ);
 
             for (UInt64 k = 0; k < nFields; k++)
             {
-                H5DataTypeId memberTyp = H5T.GetMemberType(typ, k);
-                
                 // The stored member offsets overwrite the ones from the native call, while
                 // fieldSizes keeps the native values.
                 fieldOffsets[k] = H5T.GetMemberOffset(typ, k);
 
-                recordSize += H5T.GetSize(memberTyp);
-
                 fieldNames[k] = H5T.GetMemberName(typ, k);
-                // Each member type handle is closed inside the loop, so the number of open handles
-                // stays flat however many fields there are.
-                H5T.Close(memberTyp);
             }
 
             H5T.Close(typ);

@@ -99,12 +99,12 @@ namespace Melviren.HDF5.Interop
                             // slot holding zero; native code is expected to overwrite the slot in
                             // the byte buffer with its own string address, which Dispose reads
                             // back.
-                            data = BitConverter.GetBytes(p.ToInt64());
+                            data = IntPtr.Size == 8 ? BitConverter.GetBytes(p.ToInt64()) : BitConverter.GetBytes(p.ToInt32());
                         }
                         else
                         {
                             var strBytes = BitConverterExt.GetBytes((string)value[i, j]);
-                            data = BitConverter.GetBytes(Alloc(strBytes).ToInt64());
+                            data = IntPtr.Size == 8 ? BitConverter.GetBytes(Alloc(strBytes).ToInt64()) : BitConverter.GetBytes(Alloc(strBytes).ToInt32());
                         }
 
                     }
@@ -267,10 +267,8 @@ namespace Melviren.HDF5.Interop
                     var t = _columnTypes[j];
                     if (t.Equals(typeof(string)))
                     {
-                        // String fields are stored as 64-bit values even when IntPtr.Size is 4, so
-                        // on a 32-bit process the eight bytes written here overrun the four-byte
-                        // field computed by GetFieldInfo.
-                        var p = new IntPtr(BitConverter.ToInt64(_byteArray, offset));
+                        // String fields take IntPtr.Size bytes, as GetFieldInfo computes them.
+                        var p = IntPtr.Size == 8 ? new IntPtr(BitConverter.ToInt64(_byteArray, offset)) : new IntPtr(BitConverter.ToInt32(_byteArray, offset));
                         objectArray[i, j] = MarshalUtility.PtrToStringUTF8(p);
                     }
                     else if (t.Equals(typeof(int)))

@@ -39,6 +39,9 @@ namespace Melviren.HDF5.Interop.Tests
                 H5A.UTF8.Read(attribute, ref read);
                 Assert.Equal(new[] { "ascii", "Grüße", "日本語", "", "" }, read);
                 Assert.Throws<ArgumentOutOfRangeException>(() => H5A.UTF8.Write(attribute, new string[5]));
+                H5A.UTF8.Write(attribute, new[] { "only" });
+                H5A.UTF8.Read(attribute, ref read);
+                Assert.Equal(new[] { "only", "", "", "", "" }, read);
                 var shortBuffer = new string[3];
                 Assert.Throws<ArgumentOutOfRangeException>(() => H5A.UTF8.Read(attribute, ref shortBuffer));
                 H5A.Close(attribute);
@@ -136,6 +139,9 @@ namespace Melviren.HDF5.Interop.Tests
             H5D.Close((H5DatasetId)table);
 
             H5DataSpaceId space = H5S.CompoundDataSpace(1);
+            H5R.Reference region = H5R.Create(root, "table", H5R.Type.H5R_DATASET_REGION, space);
+            Assert.Equal(H5O.Type.H5O_TYPE_DATASET, H5R.GetObjectType(root, region));
+            H5D.Close((H5DatasetId)H5R.Open(root, region));
             Assert.Throws<HDF5Exception>(() => H5R.Create(root, "group", H5R.Type.H5R_OBJECT, space));
             Assert.Throws<HDF5Exception>(() => H5R.Create(root, "missing"));
             H5S.Close(space);

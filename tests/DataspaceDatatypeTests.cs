@@ -17,6 +17,7 @@ namespace Melviren.HDF5.Interop.Tests
             Assert.Equal(12UL, H5S.GetSimpleExtentNPoints(fixedSpace));
             H5S.Close(fixedSpace);
             Assert.Throws<HDF5Exception>(() => H5S.Close(fixedSpace));
+            Assert.Throws<HDF5Exception>(() => H5S.GetSimpleExtentNPoints(fixedSpace));
 
             H5DataSpaceId growing = H5S.create_simple(2, new ulong[] { 2, 5 }, new ulong[] { 10, H5S.UNLIMITED });
             H5S.GetSimpleExtentDims(growing, out dims, out maxDims);
@@ -91,6 +92,8 @@ namespace Melviren.HDF5.Interop.Tests
 
             Assert.Throws<NotSupportedException>(() => H5T.Compound.Create(new[] { "c" }, new ulong[] { 0 },
                                                                            new[] { H5T.C_S1 }, 1));
+            Assert.Throws<HDF5Exception>(() => H5T.Compound.Create(new[] { "v" }, new ulong[] { 4 },
+                                                                   new[] { H5T.NATIVE_DOUBLE }, 8));
         }
     }
 }

@@ -111,6 +111,23 @@ namespace Melviren.HDF5.Interop.Tests
             Assert.Equal(new object[,] { { 30, 33.0, "drei" }, { 4, 44.0, "vier" } }, TestFiles.ReadTable(group, "t"));
             Assert.Throws<HDF5Exception>(() => H5TB.DeleteRecords(group, "t", 1UL, 5UL));
 
+            // A stored layout with padding, as a C struct lays out { int id; double value; }: 16 bytes a record.
+            var padded = new byte[32];
+            BitConverter.GetBytes(1).CopyTo(padded, 0);
+            BitConverter.GetBytes(1.5).CopyTo(padded, 8);
+            var second = new byte[16];
+            BitConverter.GetBytes(2).CopyTo(second, 0);
+            BitConverter.GetBytes(2.5).CopyTo(second, 8);
+            using (var marshaller = new MarshalBLT())
+            {
+                H5TB.MakeTable(group, "padded", "title", 1, 16, new[] { "id", "value" }, new ulong[] { 0, 8 },
+                               new[] { H5T.NATIVE_INT, H5T.NATIVE_DOUBLE }, 2, IntPtr.Zero, false, marshaller.Alloc(padded));
+                H5TB.InsertRecord(group, "padded", 1, 1, marshaller.Alloc(second));
+                H5TB.ReadTable(group, "padded", marshaller.Alloc(padded));
+            }
+            Assert.Equal((1, 1.5, 2, 2.5), (BitConverter.ToInt32(padded, 0), BitConverter.ToDouble(padded, 8),
+                                            BitConverter.ToInt32(padded, 16), BitConverter.ToDouble(padded, 24)));
+
             H5G.Close(group);
             H5F.Close(file);
         }

@@ -235,8 +235,8 @@ int H5Dclose(int dataset) { return r_H5Dclose(hid(dataset)); }
 /* ---- H5E ---- */
 
 int H5Eget_current_stack(void) { return iid(r_H5Eget_current_stack()); }
-uint64_t H5Eget_num(int stack) { return r_H5Eget_num(hid(stack)); }
-uint64_t H5Eget_msg(int msg, uint64_t type, char *text, uint64_t size)
+int64_t H5Eget_num(int stack) { return r_H5Eget_num(hid(stack)); }
+int64_t H5Eget_msg(int msg, uint64_t type, char *text, uint64_t size)
 {
     return r_H5Eget_msg(hid(msg), (void *)(uintptr_t)type, text, size);
 }
@@ -255,7 +255,7 @@ int H5Fcreate(const char *name, unsigned flags, int fcpl, int fapl)
 int H5Fopen(const char *name, unsigned flags, int fapl) { return iid(r_H5Fopen(name, flags, hid(fapl))); }
 int H5Fclose(int file) { return r_H5Fclose(hid(file)); }
 int H5Fis_hdf5(const char *name) { return r_H5Fis_hdf5(name); }
-uint64_t H5Fget_obj_count(int file, int types) { return r_H5Fget_obj_count(hid(file), types); }
+int64_t H5Fget_obj_count(int file, int types) { return r_H5Fget_obj_count(hid(file), types); }
 
 /* ---- H5G ---- */
 
@@ -321,7 +321,7 @@ int H5Screate_simple(int rank, const hsize_t *dims, const hsize_t *maxdims)
     return iid(r_H5Screate_simple(rank, dims, maxdims));
 }
 int H5Sclose(int space) { return r_H5Sclose(hid(space)); }
-uint64_t H5Sget_simple_extent_npoints(int space) { return r_H5Sget_simple_extent_npoints(hid(space)); }
+int64_t H5Sget_simple_extent_npoints(int space) { return r_H5Sget_simple_extent_npoints(hid(space)); }
 int H5Sget_simple_extent_dims(int space, hsize_t *dims, hsize_t *maxdims)
 {
     return r_H5Sget_simple_extent_dims(hid(space), dims, maxdims);
