@@ -9,9 +9,9 @@ namespace Melviren.HDF5.Interop
 
         public static byte[] GetBytes(IntPtr value)
         {
-            // Always widens to 8 bytes, even in a 32-bit process, so the result does not match a
-            // 4-byte string field slot.
-            return BitConverter.GetBytes(value.ToInt64());
+            // IntPtr.Size bytes, so the result fills a string field slot in a 32-bit or 64-bit
+            // process.
+            return IntPtr.Size == 8 ? BitConverter.GetBytes(value.ToInt64()) : BitConverter.GetBytes(value.ToInt32());
         }
 
         public static byte[] GetBytes(String value)

@@ -99,12 +99,12 @@ namespace Melviren.HDF5.Interop
                             // slot holding zero; native code is expected to overwrite the slot in
                             // the byte buffer with its own string address, which Dispose reads
                             // back.
-                            data = IntPtr.Size == 8 ? BitConverter.GetBytes(p.ToInt64()) : BitConverter.GetBytes(p.ToInt32());
+                            data = BitConverterExt.GetBytes(p);
                         }
                         else
                         {
                             var strBytes = BitConverterExt.GetBytes((string)value[i, j]);
-                            data = IntPtr.Size == 8 ? BitConverter.GetBytes(Alloc(strBytes).ToInt64()) : BitConverter.GetBytes(Alloc(strBytes).ToInt32());
+                            data = BitConverterExt.GetBytes(Alloc(strBytes));
                         }
 
                     }
