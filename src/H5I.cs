@@ -43,7 +43,7 @@ namespace Melviren.HDF5.Interop
         /// </summary>
         /// <param name="obj_id">The object identifier.</param>
         /// <returns>ObjectType.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern ObjectType H5Iget_type(int obj_id);
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="buf">The buf.</param>
         /// <param name="sizeOfBuffer">The size.</param>
         /// <returns>System.Int32.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Iget_name(int obj_id, IntPtr buf, int sizeOfBuffer);
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="op">The callback function.</param>
         /// <param name="op_data">User-defined pointer to data required by op.</param>
         /// <returns>The last link processed by the operator, if it completed successfully, or the return value from the last invocation of the operator if it exited via short circuit.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Literate(int group_id, H5.Index index, H5.IterOrder order, ref long idx, [MarshalAs(UnmanagedType.FunctionPtr)] H5.IterationOperator op, IntPtr op_data);
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="name">Link name</param>
         /// <param name="lapl_id">Link access property list identifier</param>
         /// <returns>>0 if the link exists, 0 (zero, not FALSE) if it does not exist, and <0 if errors occur.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Lexists(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name, int lapl_id);
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="lcpl_id">Link creation property list.</param>
         /// <param name="lapl_id">Link access property list.</param>
         /// <returns>Returns Zero (0) on success, negative on failure.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Lmove(
                         int src_loc_id,
                         [MarshalAs(UnmanagedType.LPStr)]
@@ -69,7 +69,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="lcpl_id">Link creation property list.</param>
         /// <param name="lapl_id">Link access property list</param>
         /// <returns>>=0 on success, negative on faliure</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Lcopy(
                         int src_loc_id,
                         [MarshalAs(UnmanagedType.LPStr)]
@@ -87,7 +87,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="name">Name of the link to be removed</param>
         /// <param name="lapl_id">Link access property list</param>
         /// <returns>Zero on success, negative on failure.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Ldelete(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name, int lapl_id);
 
         /// <summary>

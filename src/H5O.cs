@@ -102,7 +102,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="loc_id">The group identifier containing the object to open.</param>
         /// <param name="name">The name of the object to open.</param>
         /// <param name="lapl_id">Link access property list.</param>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         internal static extern int H5Oopen(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name, int lapl_id);
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace Melviren.HDF5.Interop
         /// </summary>
         /// <param name="obj_id">Object identifier</param>
         /// <returns>0 on success, negative on failure.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         internal static extern int H5Oclose(int obj_id);
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="lcpl_id">Link creation property list.</param>
         /// <param name="lapl_id">Link access property list during link traversal (as required).</param>
         /// <returns>Return Zero on success, negative on failure.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Ocopy(
                              int src_loc_id,
                              [MarshalAs(UnmanagedType.LPStr)] 
@@ -142,7 +142,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="oinfo">The object information returned.</param>
         /// <param name="lapl_id">Link access property list.</param>
         /// <returns>Returns 0, negative on failure.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Oget_info_by_name(int loc_id, [MarshalAs(UnmanagedType.LPStr)] string objectName, ref Information oinfo, int lapl_id);
 
         /// <summary>

@@ -117,7 +117,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="ref_type">Type of reference.(object or region)</param>
         /// <param name="space_id">Dataspace identifier with selection.</param>
         /// <returns>Zero on success, negative on failure.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Rcreate(IntPtr /* H5R.Reference* */ refPtr, int loc_id, [MarshalAs(UnmanagedType.LPStr)] string name, H5R.Type ref_type, int space_id);
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace Melviren.HDF5.Interop
         /// H5.Type.H5R_MAXTYPE = 2 for termination of the enumerated variable list </param>
         /// <param name="_ref">Reference to open.</param>
         /// <returns>Valid H5 idenitifier on success, negative on failure.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Rdereference(int id, H5R.Type ref_type, IntPtr _ref);
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace Melviren.HDF5.Interop
         /// <param name="refPtr">Reference to query.</param>
         /// <param name="obj_type">Type of referenced object.</param>
         /// <returns>Return value is zero (0) on success, negative on failure.</returns>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Rget_obj_type2(int id, H5R.Type ref_type, IntPtr /* H5R.Reference* */ refPtr, out H5O.Type obj_type);
 
         /// <summary>

@@ -17,22 +17,22 @@ namespace Melviren.HDF5.Interop
         /// A null maxdims tells the library that each maximum equals the current size, so the
         /// dataspace cannot grow.
         /// </summary>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Screate_simple(int rank, ulong[] dims, ulong[] maxdims);
 
         /// <summary>
         /// Returns a negative value when the id is not an open dataspace.
         /// </summary>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Sclose(int space_id);
 
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern long H5Sget_simple_extent_npoints(int space_id);
         
         /// <summary>
         /// Both arrays may be null. The call then reports only the rank.
         /// </summary>
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Sget_simple_extent_dims(int space_id, [In, Out] ulong[] dims, [In, Out] ulong[] maxdims);
        
         /// <summary>

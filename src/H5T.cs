@@ -391,43 +391,43 @@ namespace Melviren.HDF5.Interop
 
         #region DLL Hdf5 Imports
 
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Tcopy (int type_id);
 
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Tset_size (int type_id, UInt64 size);
 
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern UInt64 H5Tget_size (int type_id);
 
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Tset_cset (int type_id, int cset);
 
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Tget_cset (int type_id);
 
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Tclose (int type_id);
 
-        [DllImport ("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Tget_nmembers (int type_id);
 
-        [DllImport ("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr H5Tget_member_name (int type_id, UInt64 field_index);
 
-        [DllImport ("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Tget_member_type (int type_id, UInt64 field_idx);
 
-        [DllImport ("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern UInt64 H5Tget_member_offset (int type_id, UInt64 field_idx);
 
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Tequal (int type_id1, int type_id2);
 
-        [DllImport("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)]
         private static extern int H5Tcreate (H5T.Class class_enum, UInt64 size);
 
-        [DllImport ("hdf5-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)] 
+        [DllImport(H5.hdf5DllWindows, CallingConvention = CallingConvention.Cdecl)] 
         private static extern int H5Tinsert (int parent_id, [MarshalAs(UnmanagedType.LPStr)] string name, UInt64 offset, int member_id);
         #endregion DLL Hdf5 Imports
 

@@ -16,44 +16,44 @@ namespace Melviren.HDF5.Interop
         /// All imports bind to one specific build of the high-level library with the Cdecl
         /// convention. Changing the DLL name or the convention breaks every call in this class.
         /// </summary>
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         private extern static Int32 H5TBmake_table([MarshalAs(UnmanagedType.LPStr)] String table_title,
                                                    Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String dset_name,
                                                    UInt64 nfields, UInt64 nrecords, UInt64 type_size,
                                                    [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr)] String[] fieldNames,
                                                    UInt64[] field_offset, Int32[] field_types, UInt64 chunk_size, IntPtr fill_data, Int32 compress, IntPtr buf);
 
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         private extern static Int32 H5TBread_table(Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String table_name, UInt64 typeSize, UInt64[] fieldOffsets, UInt64[] fieldSizes, IntPtr buf);
         
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         private extern static Int32 H5TBget_table_info(Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String table_name, out UInt64 nFields, out UInt64 nRecords);
         
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         private extern static Int32 H5TBinsert_record(Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String table_name, UInt64 start, UInt64 nrecords, UInt64 type_size, UInt64[] field_offsets, UInt64[] field_sizes, IntPtr buf);
         
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         private extern static Int32 H5TBdelete_record(Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String table_name, UInt64 start, UInt64 nrecords);
       
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         private extern static Int32 H5TBget_field_info(Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String table_name, IntPtr fieldNames, UInt64[] field_sizes, UInt64[] field_offsets, out UInt64 type_size);
 
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         private extern static Int32 H5TBwrite_fields_index(Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String table_name, 
                                                            UInt64 nfields, Int32[] field_index, UInt64 start, UInt64 nrecords, UInt64 type_size,
                                                            UInt64[] field_offset, UInt64[] field_sizes, IntPtr data);
 
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         private extern static Int32 H5TBread_fields_index(Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String table_name,
                                                           UInt64 nfields, Int32[] field_index, UInt64 start, UInt64 nrecords, UInt64 type_size,
                                                           UInt64[] field_offset, UInt64[] field_sizes, IntPtr data);
 
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         public extern static Int32 H5TBwrite_fields_name(Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String table_name,
                                                           [MarshalAs(UnmanagedType.LPStr)] String field_names, UInt64 start, UInt64 nrecords, UInt64 type_size,
                                                           UInt64[] field_offset, UInt64[] field_sizes, IntPtr buf);
 
-        [DllImport("hdf5_hl-vc140-1_8_14.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(H5.hdf5HighLevelDllWindows, CallingConvention = CallingConvention.Cdecl)]
         private extern static Int32 H5TBread_fields_name(Int32 loc_id, [MarshalAs(UnmanagedType.LPStr)] String table_name,
                                                          [MarshalAs(UnmanagedType.LPStr)] String fieldNames, UInt64 start, UInt64 nrecords, UInt64 type_size, 
                                                          UInt64[] field_offset, UInt64[] field_sizes, IntPtr data);
