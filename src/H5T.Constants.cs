@@ -11,6 +11,6 @@ namespace Melviren.HDF5.Interop
         /// All 64 bits are set, which equals UInt64.MaxValue (2^64 - 1). The native library reads
         /// this size as variable-length.
         /// </summary>
-        public const UInt64 VARIABLE = 18446744073709551615UL;
+        public const UInt64 VARIABLE = UInt64.MaxValue;
     }
 }

@@ -26,7 +26,7 @@ namespace Melviren.HDF5.Interop
             {
                 // A null string becomes a pinned zero-valued pointer slot rather than a null
                 // address, so native code always receives a readable location.
-                var pinnedIntPtr = GCHandle.Alloc((IntPtr) 0, GCHandleType.Pinned);
+                var pinnedIntPtr = GCHandle.Alloc(IntPtr.Zero, GCHandleType.Pinned);
                 _gcPinnedPtr.Add(pinnedIntPtr);
                 return pinnedIntPtr.AddrOfPinnedObject();
             }
