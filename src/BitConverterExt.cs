@@ -5,7 +5,7 @@ namespace Melviren.HDF5.Interop
 {
     public static class BitConverterExt
     {
-        private static System.Text.UTF8Encoding _utf8Encoding;
+        private static UTF8Encoding _utf8Encoding;
 
         public static byte[] GetBytes(IntPtr value)
         {

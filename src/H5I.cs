@@ -99,7 +99,7 @@ namespace Melviren.HDF5.Interop
                 {
                     // Calling with a null buffer and a size of zero only asks for the length of
                     // the name. That length excludes the terminating zero.
-                    int size = H5I.H5Iget_name(id.Id, System.IntPtr.Zero, 0);
+                    int size = H5I.H5Iget_name(id.Id, IntPtr.Zero, 0);
                     if (size < 0)
                     {
                         throw new HDF5Exception("H5Iget_name failed in HDF5.");

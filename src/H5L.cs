@@ -103,7 +103,7 @@ namespace Melviren.HDF5.Interop
             items = items ?? new List<string>();
             // The native side calls this once per link, in name order. Returning 0 lets the
             // iteration continue; a positive value would stop it early.
-            Melviren.HDF5.Interop.H5.IterationOperator action = (int id, string name, IntPtr info, IntPtr data) =>
+            H5.IterationOperator action = (int id, string name, IntPtr info, IntPtr data) =>
                 {
                     items.Add(name);
                     return 0;
@@ -114,7 +114,7 @@ namespace Melviren.HDF5.Interop
             long idx = 0;
             // The delegate is held in a local for the whole native call, so it stays reachable
             // while native code calls back into it.
-            int result = H5Literate(groupId.Id, H5.Index.NAME, H5.IterOrder.INC, ref idx, action, System.IntPtr.Zero);
+            int result = H5Literate(groupId.Id, H5.Index.NAME, H5.IterOrder.INC, ref idx, action, IntPtr.Zero);
             // Only a negative result is a failure. Zero means every link was visited.
             if (result < 0)
             {
@@ -135,7 +135,7 @@ namespace Melviren.HDF5.Interop
             items = items ?? new List<string>();
             // Each link is opened to learn its type, so every visited object must be openable. A
             // failed open throws from inside the callback.
-            Melviren.HDF5.Interop.H5.IterationOperator action = (int id, string name, IntPtr info, IntPtr data) =>
+            H5.IterationOperator action = (int id, string name, IntPtr info, IntPtr data) =>
             {
                 H5Id obj = H5O.Open(groupId, name);
                 if (H5I.GetType(obj) == type)
@@ -152,7 +152,7 @@ namespace Melviren.HDF5.Interop
             long idx = 0;
             // The same name index and ascending order as GetLinkNames are used, so both methods
             // list matches in the same order.
-            int result = H5Literate(groupId.Id, H5.Index.NAME, H5.IterOrder.INC, ref idx, action, System.IntPtr.Zero);
+            int result = H5Literate(groupId.Id, H5.Index.NAME, H5.IterOrder.INC, ref idx, action, IntPtr.Zero);
             if (result < 0)
             {
                 throw new HDF5Exception("H5Literate failed in HDF5.");

@@ -199,7 +199,7 @@ namespace Melviren.HDF5.Interop
         /// <exception cref="HDF5Exception">
         /// H5Rdereference failed in HDF5
         /// </exception>
-        public static Melviren.HDF5.Interop.H5PrimaryDataObject Open(H5Id objectId, Reference objectReference)
+        public static H5PrimaryDataObject Open(H5Id objectId, Reference objectReference)
         {
             // This starts negative so that the failure check reads the value returned by the
             // native call.
@@ -215,12 +215,12 @@ namespace Melviren.HDF5.Interop
             // is returned for the opened handle.
             switch (H5R.GetObjectType(objectId, objectReference))
             {
-                case Melviren.HDF5.Interop.H5O.Type.H5O_TYPE_GROUP:
-                    return new Melviren.HDF5.Interop.H5GroupId(dereference);
-                case Melviren.HDF5.Interop.H5O.Type.H5O_TYPE_DATASET:
-                    return new Melviren.HDF5.Interop.H5DatasetId(dereference);
-                case Melviren.HDF5.Interop.H5O.Type.H5O_TYPE_NAMED_DATATYPE:
-                    return new Melviren.HDF5.Interop.H5DataTypeId(dereference);
+                case H5O.Type.H5O_TYPE_GROUP:
+                    return new H5GroupId(dereference);
+                case H5O.Type.H5O_TYPE_DATASET:
+                    return new H5DatasetId(dereference);
+                case H5O.Type.H5O_TYPE_NAMED_DATATYPE:
+                    return new H5DataTypeId(dereference);
             }
             // An unknown type comes through as -1 and reaches this throw.
             throw new HDF5Exception("H5Rdereference failed in HDF5");

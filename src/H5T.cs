@@ -119,7 +119,7 @@ namespace Melviren.HDF5.Interop
             // predefined type id. It is released again before the method returns.
             IntPtr moduleHandle = PInvokeUtility.LoadLibrary (H5.GetHdf5DllPath ());
 
-            if (moduleHandle != System.IntPtr.Zero) {
+            if (moduleHandle != IntPtr.Zero) {
                 string nativeTypeName = string.Empty;
 
                 // Only these four types are mapped to export names. Every other NativeDataType
@@ -148,7 +148,7 @@ namespace Melviren.HDF5.Interop
                 // negative id instead of an exception.
                 int typeId = -1;
 
-                if (nativeTypeAddress != System.IntPtr.Zero) {
+                if (nativeTypeAddress != IntPtr.Zero) {
                     // The id must be read before FreeLibrary below runs, because the address is
                     // invalid once the module unloads.
                     typeId = Marshal.ReadInt32 (nativeTypeAddress);
