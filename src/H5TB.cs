@@ -95,7 +95,7 @@ namespace Melviren.HDF5.Interop
                 }
                 else if(recordTypeA[k].Equals(typeof(Int32)))
                 {
-                    fieldSizes[k] = (UInt64)4;
+                    fieldSizes[k] = 4;
                     fieldOffsets[k] = recordSize;
                     fieldTypes[k] = H5T.NATIVE_INT;
 
@@ -103,7 +103,7 @@ namespace Melviren.HDF5.Interop
                 }
                 else if(recordTypeA[k].Equals(typeof(Double)))
                 {
-                    fieldSizes[k] = (UInt64)8;
+                    fieldSizes[k] = 8;
                     fieldOffsets[k] = recordSize;
                     fieldTypes[k] = H5T.NATIVE_DOUBLE;
 
@@ -180,11 +180,11 @@ namespace Melviren.HDF5.Interop
             
             // A chunk size of zero is replaced by 10 records. The parameter is unsigned, so it can
             // never be below zero.
-            chunkSize = (chunkSize <= 0) ? (UInt64)10 : chunkSize;
+            chunkSize = (chunkSize <= 0) ? 10 : chunkSize;
 
             // Field type handles are passed by their raw ids, so their order must match fieldNames
             // and fieldOffsets.
-            if (H5TBmake_table(tableTitle, groupId.Id, tableName, numberOfFields, numberOfRecords, recordSize, fieldNames, fieldOffsets, fieldTypes.ToList().Select(typ => typ.Id).ToArray(), chunkSize, ptrFillData, gzipCompression ? 1 : 0, ptrByteData) < 0)
+            if (H5TBmake_table(tableTitle, groupId.Id, tableName, numberOfFields, numberOfRecords, recordSize, fieldNames, fieldOffsets, fieldTypes.Select(typ => typ.Id).ToArray(), chunkSize, ptrFillData, gzipCompression ? 1 : 0, ptrByteData) < 0)
             {
                 throw new HDF5Exception("H5TBmake_table failed in HDF5.");
             }
@@ -485,7 +485,6 @@ namespace Melviren.HDF5.Interop
                                              UInt64 startIndex, UInt64 numberOfRecords, IntPtr recordData)
         {
             String[] fields = fieldNames as string[] ?? fieldNames.ToArray();
-            Int32 nFields = fields.Count();
 
             UInt64 currentRecordSize, currentNumberOfRecords;
             GetTableInfo(groupId, tableName, out currentRecordSize, out currentNumberOfRecords);
@@ -520,7 +519,6 @@ namespace Melviren.HDF5.Interop
                                             UInt64 startIndex, UInt64 numberOfRecords, IntPtr recordData)
         {
             String[] fields = fieldNames as string[] ?? fieldNames.ToArray();
-            Int32 nFields = fields.Count();
 
             UInt64 currentRecordSize, currentNumberOfRecords;
             GetTableInfo(groupId, tableName, out currentRecordSize, out currentNumberOfRecords);
