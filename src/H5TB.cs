@@ -360,10 +360,8 @@ namespace Melviren.HDF5.Interop
             Int32[] fields = fieldIndexes as int[] ?? fieldIndexes.ToArray();
             UInt64 nFields = (UInt64)fields.Count();
            
-            UInt64 currentRecordSize, currentNumberOfRecords;
-            // The first out value of GetTableInfo is the field count, even though the local
-            // variable is named as a size.
-            GetTableInfo(groupId, tableName, out currentRecordSize, out currentNumberOfRecords);
+            UInt64 currentNumberOfFields, currentNumberOfRecords;
+            GetTableInfo(groupId, tableName, out currentNumberOfFields, out currentNumberOfRecords);
 
             // The sum is unsigned, so a start plus count that wraps past the maximum value slips
             // through this range check.
@@ -391,8 +389,8 @@ namespace Melviren.HDF5.Interop
             Int32[] fields = fieldIndexes as int[] ?? fieldIndexes.ToArray();
             UInt64 nFields = (UInt64)fields.Count();
 
-            UInt64 currentRecordSize, currentNumberOfRecords;
-            GetTableInfo(groupId, tableName, out currentRecordSize, out currentNumberOfRecords);
+            UInt64 currentNumberOfFields, currentNumberOfRecords;
+            GetTableInfo(groupId, tableName, out currentNumberOfFields, out currentNumberOfRecords);
 
             if (startIndex + numberOfRecords > currentNumberOfRecords)
             {
@@ -432,9 +430,7 @@ namespace Melviren.HDF5.Interop
             UInt64[] originalOffsets, originalSizes;
             UInt64 originalRecordSize;
 
-            // The call passes offsets and sizes in swapped positions compared with the overload's
-            // signature, so originalOffsets receives sizes and originalSizes receives offsets.
-            GetFieldInfo(groupId, tableName, out originalNames, out originalOffsets, out originalSizes, out originalRecordSize);
+            GetFieldInfo(groupId, tableName, out originalNames, out originalSizes, out originalOffsets, out originalRecordSize);
 
             List<Int32> indexesList = new List<Int32>();
           
@@ -486,8 +482,8 @@ namespace Melviren.HDF5.Interop
         {
             String[] fields = fieldNames as string[] ?? fieldNames.ToArray();
 
-            UInt64 currentRecordSize, currentNumberOfRecords;
-            GetTableInfo(groupId, tableName, out currentRecordSize, out currentNumberOfRecords);
+            UInt64 currentNumberOfFields, currentNumberOfRecords;
+            GetTableInfo(groupId, tableName, out currentNumberOfFields, out currentNumberOfRecords);
 
             if (startIndex + numberOfRecords > currentNumberOfRecords)
             {
@@ -520,8 +516,8 @@ namespace Melviren.HDF5.Interop
         {
             String[] fields = fieldNames as string[] ?? fieldNames.ToArray();
 
-            UInt64 currentRecordSize, currentNumberOfRecords;
-            GetTableInfo(groupId, tableName, out currentRecordSize, out currentNumberOfRecords);
+            UInt64 currentNumberOfFields, currentNumberOfRecords;
+            GetTableInfo(groupId, tableName, out currentNumberOfFields, out currentNumberOfRecords);
 
             if (startIndex + numberOfRecords > currentNumberOfRecords)
             {

@@ -196,9 +196,9 @@ namespace Melviren.HDF5.Interop
         /// </summary>
         private void byteArrayToObjectArray()
         {
-            foreach (var obj1 in _objectArrayToByteArray.Keys)
+            foreach (var table in _objectArrayToByteArray.Keys)
             {
-                this.byteArrayTo2DObjectArray(_objectArrayToByteArray[obj1], obj1, _objectArrayColumnTypes[obj1]);
+                this.byteArrayTo2DObjectArray(_objectArrayToByteArray[table], table, _objectArrayColumnTypes[table]);
             }
 
             foreach (var kvp in _stringVectorToIntPtrArray)
