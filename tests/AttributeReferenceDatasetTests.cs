@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Melviren.HDF5.Interop.Tests
 {
-    /// <summary>Jobs J9, J10, J11 and J14: attributes, object references, datasets.</summary>
+    /// <summary>Attributes, object references, datasets.</summary>
     public class AttributeReferenceDatasetTests
     {
         private static readonly object[,] Records = { { 1, 1.5, "one" }, { 2, 2.5, "zwei" }, { 3, -3.25, "trois" } };

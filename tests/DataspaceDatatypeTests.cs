@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Melviren.HDF5.Interop.Tests
 {
-    /// <summary>Jobs J7 and J8: dataspaces and datatypes.</summary>
+    /// <summary>Dataspaces and datatypes.</summary>
     public class DataspaceDatatypeTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Melviren.HDF5.Interop.Tests
 {
-    /// <summary>Jobs J15, J16 and J17: error stack, default property lists, native loading and marshalling.</summary>
+    /// <summary>Error stack, default property lists, native loading and marshalling.</summary>
     public class ErrorPropertyLoadingTests
     {
         [Fact]

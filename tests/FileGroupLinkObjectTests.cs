@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Melviren.HDF5.Interop.Tests
 {
-    /// <summary>Jobs J1 to J6: files, open-object count, groups, links, objects, identifiers.</summary>
+    /// <summary>Files, open-object count, groups, links, objects, identifiers.</summary>
     public class FileGroupLinkObjectTests
     {
         private static object[,] Records()

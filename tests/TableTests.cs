@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Melviren.HDF5.Interop.Tests
 {
-    /// <summary>Jobs J12 and J13: typed tables and UTF-8 tables.</summary>
+    /// <summary>Typed tables and UTF-8 tables.</summary>
     public class TableTests
     {
         [Fact]
